@@ -348,11 +348,11 @@ namespace Konvex2010App
                     this.m_window.update_crystal();
                     // This read-back happens after update_crystal. Reading before it would return
                     // the crystal's previous lengths.
-                    this.m_a = this.m_window.m_crystal.a;
+                    this.m_a = this.m_window.m_crystal.get_a();
                     OnPropertyChanged("a");
-                    this.m_b = this.m_window.m_crystal.b;
+                    this.m_b = this.m_window.m_crystal.get_b();
                     OnPropertyChanged("b");
-                    this.m_c = this.m_window.m_crystal.c;
+                    this.m_c = this.m_window.m_crystal.get_c();
                     OnPropertyChanged("c");
                 }
             }
@@ -371,11 +371,11 @@ namespace Konvex2010App
                 if (this.m_window != null)
                 {
                     this.m_window.update_crystal();
-                    this.m_a = this.m_window.m_crystal.a;
+                    this.m_a = this.m_window.m_crystal.get_a();
                     OnPropertyChanged("a");
-                    this.m_b = this.m_window.m_crystal.b;
+                    this.m_b = this.m_window.m_crystal.get_b();
                     OnPropertyChanged("b");
-                    this.m_c = this.m_window.m_crystal.c;
+                    this.m_c = this.m_window.m_crystal.get_c();
                     OnPropertyChanged("c");
                 }
             }
@@ -396,11 +396,11 @@ namespace Konvex2010App
                 if (this.m_window != null)
                 {
                     this.m_window.update_crystal();
-                    this.m_c = this.m_window.m_crystal.c;
+                    this.m_c = this.m_window.m_crystal.get_c();
                     OnPropertyChanged("c");
-                    this.m_a = this.m_window.m_crystal.a;
+                    this.m_a = this.m_window.m_crystal.get_a();
                     OnPropertyChanged("a");
-                    this.m_b = this.m_window.m_crystal.b;
+                    this.m_b = this.m_window.m_crystal.get_b();
                     OnPropertyChanged("b");
                 }
             }
@@ -419,11 +419,11 @@ namespace Konvex2010App
                 if (this.m_window != null)
                 {
                     this.m_window.update_crystal();
-                    this.m_alpha = this.m_window.m_crystal.alpha;
+                    this.m_alpha = this.m_window.m_crystal.get_alpha();
                     OnPropertyChanged("alpha");
-                    this.m_beta = this.m_window.m_crystal.beta;
+                    this.m_beta = this.m_window.m_crystal.get_beta();
                     OnPropertyChanged("beta");
-                    this.m_gamma = this.m_window.m_crystal.gamma;
+                    this.m_gamma = this.m_window.m_crystal.get_gamma();
                     OnPropertyChanged("gamma");
                 }
             }
@@ -438,11 +438,11 @@ namespace Konvex2010App
                 if (this.m_window != null)
                 {
                     this.m_window.update_crystal();
-                    this.m_alpha = this.m_window.m_crystal.alpha;
+                    this.m_alpha = this.m_window.m_crystal.get_alpha();
                     OnPropertyChanged("alpha");
-                    this.m_beta = this.m_window.m_crystal.beta;
+                    this.m_beta = this.m_window.m_crystal.get_beta();
                     OnPropertyChanged("beta");
-                    this.m_gamma = this.m_window.m_crystal.gamma;
+                    this.m_gamma = this.m_window.m_crystal.get_gamma();
                     OnPropertyChanged("gamma");
                 }
             }
@@ -457,11 +457,11 @@ namespace Konvex2010App
                 if (this.m_window != null)
                 {
                     this.m_window.update_crystal();
-                    this.m_alpha = this.m_window.m_crystal.alpha;
+                    this.m_alpha = this.m_window.m_crystal.get_alpha();
                     OnPropertyChanged("alpha");
-                    this.m_beta = this.m_window.m_crystal.beta;
+                    this.m_beta = this.m_window.m_crystal.get_beta();
                     OnPropertyChanged("beta");
-                    this.m_gamma = this.m_window.m_crystal.gamma;
+                    this.m_gamma = this.m_window.m_crystal.get_gamma();
                     OnPropertyChanged("gamma");
                 }
             }

@@ -131,9 +131,9 @@ namespace Konvex2010App
             {
                 // Each flag is true when the requested length differs from the previous crystal's
                 // by more than eps_bin. On the first build only a/b is flagged.
-                equiv_ab = (Math.Abs(m_bindingdata.a - m_crystal.a) > eps_bin);
-                equiv_bc = (Math.Abs(m_bindingdata.b - m_crystal.b) > eps_bin);
-                equiv_ca = (Math.Abs(m_bindingdata.c - m_crystal.c) > eps_bin);
+                equiv_ab = (Math.Abs(m_bindingdata.a - m_crystal.get_a()) > eps_bin);
+                equiv_bc = (Math.Abs(m_bindingdata.b - m_crystal.get_b()) > eps_bin);
+                equiv_ca = (Math.Abs(m_bindingdata.c - m_crystal.get_c()) > eps_bin);
             }
 
             // A new Crystal is built on every update, so all Edge and Face references held by this
@@ -353,112 +353,112 @@ namespace Konvex2010App
             switch (crystalsystem_comboBox.SelectedIndex)
             {
                 case 0:
-                    m_crystal_system = Mathe3d.CrystalSystem.sls;
+                    m_crystal_system = Mathe3d.CrystalSystem.kubisch_hexakisoktaederisch;
                     break;
                 case 1:
-                    m_crystal_system = Mathe3d.CrystalSystem.otthi;                    
+                    m_crystal_system = Mathe3d.CrystalSystem.kubisch_gyroidisch;                    
                     break;
                 case 2:
-                    m_crystal_system = Mathe3d.CrystalSystem.lrt;
+                    m_crystal_system = Mathe3d.CrystalSystem.kubisch_hexakistetraederisch;
                     break;  
                 case 3:
-                    m_crystal_system = Mathe3d.CrystalSystem.tetr;
+                    m_crystal_system = Mathe3d.CrystalSystem.kubisch_disdodekaederisch;
                     break;
                 case 4:
-                    m_crystal_system = Mathe3d.CrystalSystem.trig;
+                    m_crystal_system = Mathe3d.CrystalSystem.kubisch_tetraoidisch;
                     break;
                 case 5:
-                    m_crystal_system = Mathe3d.CrystalSystem.hex;
+                    m_crystal_system = Mathe3d.CrystalSystem.hexagonal_dihexagonal_dipyramidal;
                     break;
                 case 6:
-                    m_crystal_system = Mathe3d.CrystalSystem.cub;
+                    m_crystal_system = Mathe3d.CrystalSystem.hexagonal_hexagonal_dipyramidal;
                     break;
                 case 7:
-                    m_crystal_system = Mathe3d.CrystalSystem.dtrig;
+                    m_crystal_system = Mathe3d.CrystalSystem.hexagonal_dihexagonal_pyramidial;
                     break;
                 case 8:
-                    m_crystal_system = Mathe3d.CrystalSystem.dhex;
+                    m_crystal_system = Mathe3d.CrystalSystem.hexagonal_hexagonal_trapezoedrisch;
                     break;
                 case 9:
-                    m_crystal_system = Mathe3d.CrystalSystem.dcub;
+                    m_crystal_system = Mathe3d.CrystalSystem.hexagonal_hexagonal_pyramidal;
                     break;
                 case 10:
-                    m_crystal_system = Mathe3d.CrystalSystem.octa;
+                    m_crystal_system = Mathe3d.CrystalSystem.trigonal_ditrigonal_skalenoedrisch;
                     break;
                 case 11:
-                    m_crystal_system = Mathe3d.CrystalSystem.dodeca;
+                    m_crystal_system = Mathe3d.CrystalSystem.trigonal_ditrigonal_dipyramidal;
                     break;
                 case 12:
-                    m_crystal_system = Mathe3d.CrystalSystem.tri_minus_pyramid;
+                    m_crystal_system = Mathe3d.CrystalSystem.trigonal_drigonal_dipyramidal;
                     break;
                 case 13:
-                    m_crystal_system = Mathe3d.CrystalSystem.quad_minus_pyramid;
+                    m_crystal_system = Mathe3d.CrystalSystem.trigonal_ditrigonal_pyramidal;
                     break;
                 case 14:
-                    m_crystal_system = Mathe3d.CrystalSystem.hex_minus_pyramid;
+                    m_crystal_system = Mathe3d.CrystalSystem.trigonal_trigonal_trapezoetrisch;
                     break;
                 case 15:
-                    m_crystal_system = Mathe3d.CrystalSystem.tri_pyramid_pyramid;
+                    m_crystal_system = Mathe3d.CrystalSystem.trigonal_trigonal_rhomboedrisch;
                     break;
                 case 16:
-                    m_crystal_system = Mathe3d.CrystalSystem.quad_pyramid;
+                    m_crystal_system = Mathe3d.CrystalSystem.trigonal_trigonal_pyramidal;
                     break;
                 case 17:
-                    m_crystal_system = Mathe3d.CrystalSystem.tri_pyramid;
+                    m_crystal_system = Mathe3d.CrystalSystem.tetragonal_ditetragonal_dipyramidal;
                     break;
                 case 18:
-                    m_crystal_system = Mathe3d.CrystalSystem.dihex_pyramid;
+                    m_crystal_system = Mathe3d.CrystalSystem.tetragonal_dipyramidal;
                     break;
                 case 19:
-                    m_crystal_system = Mathe3d.CrystalSystem.tri_dipyramid;
+                    m_crystal_system = Mathe3d.CrystalSystem.tetragonal_ditetragonal_pyramidal;
                     break;
                 case 20:
-                    m_crystal_system = Mathe3d.CrystalSystem.quad_dipyramid;
+                    m_crystal_system = Mathe3d.CrystalSystem.tetragonal_trapezoedrisch;
                     break;
                 case 21:
-                    m_crystal_system = Mathe3d.CrystalSystem.hex_dipyramid;
+                    m_crystal_system = Mathe3d.CrystalSystem.tetragonal_skalenoederisch;
                     break;
                 case 22:
-                    m_crystal_system = Mathe3d.CrystalSystem.dihex_dipyramid;
+                    m_crystal_system = Mathe3d.CrystalSystem.tetragonal_pyramidal;
                     break;
                 case 23:
-                    m_crystal_system = Mathe3d.CrystalSystem.tri_trapezoedron;
+                    m_crystal_system = Mathe3d.CrystalSystem.tetragonal_disphenoidisch;
                     break;
                 case 24:
-                    m_crystal_system = Mathe3d.CrystalSystem.quad_trapezoedron;
+                    m_crystal_system = Mathe3d.CrystalSystem.orthorhombisch_rhombisch_dipyramidial;
                     break;
                 case 25:
-                    m_crystal_system = Mathe3d.CrystalSystem.hex_trapezoedron;
+                    m_crystal_system = Mathe3d.CrystalSystem.orthorhombisch_rhombisch_pyramidial;
                     break;
                 case 26:
-                    m_crystal_system = Mathe3d.CrystalSystem.dihex_trapezoedron;
+                    m_crystal_system = Mathe3d.CrystalSystem.orthorhombisch_rhombisch_disphenoidisch;
                     break;
                 case 27:
-                    m_crystal_system = Mathe3d.CrystalSystem.tri_scalenohedron;
+                    m_crystal_system = Mathe3d.CrystalSystem.monoklin_monoklin_prismatisch;
                     break;
                 case 28:
-                    m_crystal_system = Mathe3d.CrystalSystem.quad_scalenohedron;
+                    m_crystal_system = Mathe3d.CrystalSystem.monoklin_monoklin_domatisch;
                     break;
                 case 29:
-                    m_crystal_system = Mathe3d.CrystalSystem.dihex_scalenohedron;
+                    m_crystal_system = Mathe3d.CrystalSystem.monoklin_monoklin_sphenoidisch;
                     break;
                 case 30:
-                    m_crystal_system = Mathe3d.CrystalSystem.pris;
+                    m_crystal_system = Mathe3d.CrystalSystem.triklin_triklin_pinakoidal;
                     break;
                 case 31:
-                    m_crystal_system = Mathe3d.CrystalSystem.pinacoid;
+                    m_crystal_system = Mathe3d.CrystalSystem.triklin_triklin_pedial;
                     break;
             }
             update_crystal();
 
             if(m_bindingdata != null)
             {
-                m_bindingdata.a = m_crystal.a;
-                m_bindingdata.b = m_crystal.b;
-                m_bindingdata.c = m_crystal.c;
-                m_bindingdata.alpha = m_crystal.alpha;
-                m_bindingdata.beta = m_crystal.beta;
-                m_bindingdata.gamma = m_crystal.gamma;
+                m_bindingdata.a = m_crystal.get_a();
+                m_bindingdata.b = m_crystal.get_b();
+                m_bindingdata.c = m_crystal.get_c();
+                m_bindingdata.alpha = m_crystal.get_alpha();
+                m_bindingdata.beta = m_crystal.get_beta();
+                m_bindingdata.gamma = m_crystal.get_gamma();
             }
 
             m_selected_edges.Clear();
@@ -870,7 +870,7 @@ namespace Konvex2010App
         {
             // Without a pressed button this is only a hover hit test. With a button pressed, the
             // drag rotates the model.
-            Point current_left_pos = e.GetPosition(this);
+            Point current_left_pos = e.GetPosition(mainViewport);
 
             if (e.LeftButton != MouseButtonState.Pressed)
             {
@@ -1096,7 +1096,7 @@ namespace Konvex2010App
         Point m_last_posistion;
         Selector m_selector = null;
         bool m_normalize;
-        CrystalSystem m_crystal_system = CrystalSystem.sls;
+        CrystalSystem m_crystal_system = CrystalSystem.kubisch_hexakisoktaederisch;
         int m_index_crystal_system = 0;
         public Mathe3d.Crystal m_crystal = null;
         private double m_wx;

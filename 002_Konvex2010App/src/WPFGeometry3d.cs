@@ -257,10 +257,10 @@ namespace Konvex2010App
                 return;
 
             Point3D begin = new Point3D(0, 0, 0);
-            Vector3D a = new Vector3D(crystal.axis_a.m_x, crystal.axis_a.m_y, crystal.axis_a.m_z);
-            Vector3D b = new Vector3D(crystal.axis_b.m_x, crystal.axis_b.m_y, crystal.axis_b.m_z);
-            Vector3D c = new Vector3D(crystal.axis_c.m_x, crystal.axis_c.m_y, crystal.axis_c.m_z);
-            Vector3D v = new Vector3D(crystal.axis_v.m_x, crystal.axis_v.m_y, crystal.axis_v.m_z);
+            Vector3D a = new Vector3D(crystal.get_axis_a().m_x, crystal.get_axis_a().m_y, crystal.get_axis_a().m_z);
+            Vector3D b = new Vector3D(crystal.get_axis_b().m_x, crystal.get_axis_b().m_y, crystal.get_axis_b().m_z);
+            Vector3D c = new Vector3D(crystal.get_axis_c().m_x, crystal.get_axis_c().m_y, crystal.get_axis_c().m_z);
+            Vector3D v = new Vector3D(crystal.get_axis_v().m_x, crystal.get_axis_v().m_y, crystal.get_axis_v().m_z);
 
             GeometryModel3D model_a = draw3d_edge(begin, begin + a, c, size_edges, Colors.Red);
             GeometryModel3D model_b = draw3d_edge(begin, begin + b, c, size_edges, Colors.Green);

@@ -182,6 +182,19 @@ namespace Mathe3d.Tests
       var gyroid = new Crystal(CrystalSystem.kubisch_gyroidisch, 1, 1, 1, true, false, false, 90, 90, 90);
       gyroid.add_plane_group(new Vector3d(1, 2, 3), 1);
       Assert.Equal(24, gyroid.m_faces.Count);
+
+      // A class's faces lie among those of a class that holds its symmetry: 3 in -3, 2 (about b) in 2/m.
+      foreach (var (sub, super, count) in new[] {
+          (CrystalSystem.trigonal_trigonal_pyramidal, CrystalSystem.trigonal_trigonal_rhomboedrisch, 3),
+          (CrystalSystem.monoklin_monoklin_sphenoidisch, CrystalSystem.monoklin_monoklin_prismatisch, 2) }) {
+        var part = new Crystal(sub, 1, 1, 2, true, false, false, 90, 100, 120);
+        part.add_plane_group(new Vector3d(1, 2, 3), 1);
+        var whole = new Crystal(super, 1, 1, 2, true, false, false, 90, 100, 120);
+        whole.add_plane_group(new Vector3d(1, 2, 3), 1);
+
+        Assert.Equal(count, part.m_faces.Count);
+        Assert.All(part.m_faces, f => Assert.Contains(whole.m_faces, g => g.m_plane.n().eq_tol(f.m_plane.n(), 1e-9)));
+      }
     }
 
     [Fact]

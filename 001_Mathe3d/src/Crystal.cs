@@ -300,15 +300,14 @@ namespace Mathe3d
 
       // Each block adds three faces spaced 120 degrees apart about the c axis; the class decides
       // which mirrored and inverted blocks are added.
-      if (m_system != CrystalSystem.trigonal_trigonal_pyramidal) {
-        insert_plane_hexagonal(x, y, z, w, d);
-        insert_plane_hexagonal(z, x, y, w, d);
-        insert_plane_hexagonal(y, z, x, w, d);
-      }
+      insert_plane_hexagonal(x, y, z, w, d);
+      insert_plane_hexagonal(z, x, y, w, d);
+      insert_plane_hexagonal(y, z, x, w, d);
 
       if (m_system != CrystalSystem.trigonal_drigonal_dipyramidal &&
           m_system != CrystalSystem.trigonal_trigonal_trapezoetrisch &&
-          m_system != CrystalSystem.trigonal_trigonal_rhomboedrisch) {
+          m_system != CrystalSystem.trigonal_trigonal_rhomboedrisch &&
+          m_system != CrystalSystem.trigonal_trigonal_pyramidal) {
 
         insert_plane_hexagonal(-y, -x, -z, w, d);
         insert_plane_hexagonal(-x, -z, -y, w, d);
@@ -456,7 +455,7 @@ namespace Mathe3d
       }
       else if (m_system == CrystalSystem.monoklin_monoklin_sphenoidisch) {
         insert_plane(p1.m_x, p1.m_y, p1.m_z, d);
-        insert_plane(-p1.m_x, -p1.m_y, p1.m_z, d);
+        insert_plane(-p1.m_x, p1.m_y, -p1.m_z, d);
       }
     }
 

@@ -182,11 +182,9 @@ namespace Konvex2010App
         {
             double max = 0.0;
             int i;
-            // All ten slots are scanned, not just the five exposed as properties. Slots 5 to 9
-            // keep the constructor's 2.0, so the result is never below 2.0 * max(a, b, c) for an
-            // instance built with a window. An instance from the parameterless constructor has
-            // zeros in those slots instead.
-            for (i = 0; i < 10; i++)
+            // Only the five slots exposed as properties d0 to d4 are scanned; slots 5 to 9 hold
+            // no plane.
+            for (i = 0; i < 5; i++)
             {
                 if (m_d[i] > max) max = m_d[i];
             }

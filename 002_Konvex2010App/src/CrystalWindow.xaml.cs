@@ -578,8 +578,10 @@ namespace Konvex2010App
             if (false == v2.normalize())
             { return 0; }
 
-            double angle_inner_product = v1 * v2;
-            // The result is in degrees, from 0 to 180. For example, a dot product of 0 gives 90.
+            // Rounding can put the dot product of parallel edges just past 1, so it is kept in
+            // [-1, 1]. The result is in degrees, from 0 to 180. For example, a dot product of 0
+            // gives 90.
+            double angle_inner_product = Math.Max(-1.0, Math.Min(1.0, v1 * v2));
             double angle_in_degree = Math.Acos(angle_inner_product) * 180 / Math.PI;
 
             return angle_in_degree;
@@ -613,7 +615,7 @@ namespace Konvex2010App
             Vector3d v2 = m_angle_face2.m_plane.n();
 
 
-            double angle_inner_product = v1 * v2;
+            double angle_inner_product = Math.Max(-1.0, Math.Min(1.0, v1 * v2));
             double angle_in_degree = Math.Acos(angle_inner_product) * 180 / Math.PI;
 
             return angle_in_degree;
@@ -1036,9 +1038,10 @@ namespace Konvex2010App
                 {
                     str = OpenFileDialog1.FileName;
 
-                    StreamReader reader = new StreamReader(str);
                     XmlSerializer serializer = new XmlSerializer(typeof(XmlData));
-                    XmlData data = (XmlData)serializer.Deserialize(reader);
+                    XmlData data;
+                    using (StreamReader reader = new StreamReader(str))
+                    { data = (XmlData)serializer.Deserialize(reader); }
 
                     // Setting the index runs the selection handler, which rebuilds the crystal and
                     // clears m_move_faces. The moved faces must therefore be filled in after this
@@ -1056,7 +1059,6 @@ namespace Konvex2010App
                     }
 
                     m_bindingdata.set_xmldata(data);
-                    reader.Close();
                     // The crystal is rebuilt only once both the binding values and the moved faces
                     // are in place.
                     update_crystal();
@@ -1103,10 +1105,10 @@ namespace Konvex2010App
         private double m_wy;
         private double m_wz;
         /// <summary>
-        /// Static, so these flags are shared by every CrystalWindow instance.
+        /// Per window, so one window's animation chain never stops or doubles another's.
         /// </summary>
-        static private int m_stop;
-        static private int m_ani_runs;
+        private int m_stop;
+        private int m_ani_runs;
         private WPFGeometry3d m_wpf_geometry;     
         
 

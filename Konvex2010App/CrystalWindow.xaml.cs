@@ -706,9 +706,7 @@ namespace Konvex2010App
             if (result is RayMeshGeometry3DHitTestResult)
             {
                 Point3D point = ((RayMeshGeometry3DHitTestResult)result).PointHit;
-                Point3d point_hit = new Point3d(point.X,
-                                                ((RayMeshGeometry3DHitTestResult)result).PointHit.Y,
-                                                ((RayMeshGeometry3DHitTestResult)result).PointHit.Z);
+                Point3d point_hit = new Point3d(point.X, point.Y, point.Z);
 
                  Konvex.Edge current_edge = null;
                 if(m_selector.m_select_edges > 0)

@@ -192,7 +192,7 @@ namespace Konvex2010App
             Color mathColor = Colors.DarkKhaki;
             // Alpha 0 makes this emissive material add nothing; it only fills the side of a face
             // that should stay blank.
-            mathColor.A = (byte)0; 
+            mathColor.A = 0;
 
             Material math_nonselectedEmissiveMaterial = new EmissiveMaterial(new SolidColorBrush(mathColor));
 
@@ -236,7 +236,7 @@ namespace Konvex2010App
             m_model_frontfaces.Children.Add(selected_frontmmeshvisual);
 
             Color markcolor = Colors.Orange;
-            markcolor.A = (byte)150;
+            markcolor.A = 150;
 
             GeometryModel3D markmesh = new GeometryModel3D(triangleMesh3, new DiffuseMaterial(new SolidColorBrush(markcolor)));
             ModelVisual3D markmeshvisual = new ModelVisual3D();
@@ -416,7 +416,7 @@ namespace Konvex2010App
 
             // Markierungs farbe
             Color markcolor = Colors.Orange;
-            markcolor.A = (byte)150;
+            markcolor.A = 150;
 
             GeometryModel3D markmesh = new GeometryModel3D(triangleMesh3, new DiffuseMaterial(new SolidColorBrush(markcolor)));
             ModelVisual3D markmeshvisual = new ModelVisual3D();

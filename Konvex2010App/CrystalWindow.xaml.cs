@@ -944,13 +944,10 @@ namespace Konvex2010App
             try
             {
 
-                string f = "";
-
                 System.Windows.Forms.SaveFileDialog saveFileDialog1 = new System.Windows.Forms.SaveFileDialog();
                 if (saveFileDialog1.ShowDialog() == System.Windows.Forms.DialogResult.OK)
                 {
-                    f = saveFileDialog1.FileName;
-                    m_crystal.save_OFF(f);
+                    m_crystal.save_OFF(saveFileDialog1.FileName);
 
                 }
             }
@@ -965,12 +962,10 @@ namespace Konvex2010App
             try
             {
 
-                string str = "";
                 System.Windows.Forms.OpenFileDialog OpenFileDialog1 = new System.Windows.Forms.OpenFileDialog();
                 if (OpenFileDialog1.ShowDialog() == System.Windows.Forms.DialogResult.OK)
                 {
-                    str = OpenFileDialog1.FileName;
-                    m_crystal.load_OFF(str);
+                    m_crystal.load_OFF(OpenFileDialog1.FileName);
                     draw3d();
                 }
             }
@@ -989,8 +984,7 @@ namespace Konvex2010App
             
                 if (saveFileDialog1.ShowDialog() == System.Windows.Forms.DialogResult.OK)
                 {
-                    string str = saveFileDialog1.FileName;
-                    StreamWriter writer = new StreamWriter(str);
+                    StreamWriter writer = new StreamWriter(saveFileDialog1.FileName);
                     XmlData data = new XmlData();
                     m_bindingdata.get_xmldata(ref data);
 
@@ -1030,15 +1024,12 @@ namespace Konvex2010App
             try
             {
 
-                string str = "";
                 System.Windows.Forms.OpenFileDialog OpenFileDialog1 = new System.Windows.Forms.OpenFileDialog();
                 if (OpenFileDialog1.ShowDialog() == System.Windows.Forms.DialogResult.OK)
                 {
-                    str = OpenFileDialog1.FileName;
-
                     XmlSerializer serializer = new XmlSerializer(typeof(XmlData));
                     XmlData data;
-                    using (StreamReader reader = new StreamReader(str))
+                    using (StreamReader reader = new StreamReader(OpenFileDialog1.FileName))
                     { data = (XmlData)serializer.Deserialize(reader); }
 
                     // Setting the index runs the selection handler, which rebuilds the crystal and

@@ -234,8 +234,7 @@ namespace Mathe3d
 
     void insert_plane(double x, double y, double z, double d)
     {
-      Vector3d p = new Vector3d(x, y, z);
-      insert_plane(p, d);
+      insert_plane(new Vector3d(x, y, z), d);
     }
 
     // Hexagonal planes insertion.
@@ -344,31 +343,29 @@ namespace Mathe3d
     // Orthorhombisch plane insertion.
     void insert_orthorhombisch(Vector3d n, double d)
     {
-      Vector3d p1 = new Vector3d(n.m_x, n.m_y, n.m_z);
-
       // Rotating x and y together keeps every sign change a rotation, so this class gets only four
       // of the eight sign combinations.
       if (m_system == CrystalSystem.orthorhombisch_rhombisch_disphenoidisch) {
-        insert_plane(p1.m_x, p1.m_y, p1.m_z, d);
-        insert_plane(-p1.m_x, -p1.m_y, p1.m_z, d);
-        insert_plane(-p1.m_x, p1.m_y, -p1.m_z, d);
-        insert_plane(p1.m_x, -p1.m_y, -p1.m_z, d);
+        insert_plane(n.m_x, n.m_y, n.m_z, d);
+        insert_plane(-n.m_x, -n.m_y, n.m_z, d);
+        insert_plane(-n.m_x, n.m_y, -n.m_z, d);
+        insert_plane(n.m_x, -n.m_y, -n.m_z, d);
       }
       else {
-        insert_plane(p1.m_x, p1.m_y, p1.m_z, d);
-        insert_plane(p1.m_x, -p1.m_y, p1.m_z, d);
-        insert_plane(-p1.m_x, p1.m_y, p1.m_z, d);
-        insert_plane(-p1.m_x, -p1.m_y, p1.m_z, d);
+        insert_plane(n.m_x, n.m_y, n.m_z, d);
+        insert_plane(n.m_x, -n.m_y, n.m_z, d);
+        insert_plane(-n.m_x, n.m_y, n.m_z, d);
+        insert_plane(-n.m_x, -n.m_y, n.m_z, d);
 
         if (m_system == CrystalSystem.orthorhombisch_rhombisch_pyramidial) {
           return;
         }
 
         if (m_system == CrystalSystem.orthorhombisch_rhombisch_dipyramidial) {
-          insert_plane(p1.m_x, p1.m_y, -p1.m_z, d);
-          insert_plane(p1.m_x, -p1.m_y, -p1.m_z, d);
-          insert_plane(-p1.m_x, p1.m_y, -p1.m_z, d);
-          insert_plane(-p1.m_x, -p1.m_y, -p1.m_z, d);
+          insert_plane(n.m_x, n.m_y, -n.m_z, d);
+          insert_plane(n.m_x, -n.m_y, -n.m_z, d);
+          insert_plane(-n.m_x, n.m_y, -n.m_z, d);
+          insert_plane(-n.m_x, -n.m_y, -n.m_z, d);
         }
       }
     }
@@ -376,63 +373,61 @@ namespace Mathe3d
     // Tetragonal plane insertion.
     void insert_tetragonal(Vector3d n, double d)
     {
-      Vector3d p1 = new Vector3d(n.m_x, n.m_y, n.m_z);
-
       // Turning by 90 degrees about c while flipping z gives the -4 axis pattern.
       if (m_system == CrystalSystem.tetragonal_disphenoidisch) {
-        insert_plane(p1.m_x, p1.m_y, p1.m_z, d);
-        insert_plane(-p1.m_x, -p1.m_y, p1.m_z, d);
-        insert_plane(p1.m_y, -p1.m_x, -p1.m_z, d);
-        insert_plane(-p1.m_y, p1.m_x, -p1.m_z, d);
+        insert_plane(n.m_x, n.m_y, n.m_z, d);
+        insert_plane(-n.m_x, -n.m_y, n.m_z, d);
+        insert_plane(n.m_y, -n.m_x, -n.m_z, d);
+        insert_plane(-n.m_y, n.m_x, -n.m_z, d);
       }
       else if (m_system == CrystalSystem.tetragonal_skalenoederisch) {
-        insert_plane(p1.m_x, p1.m_y, p1.m_z, d);
-        insert_plane(-p1.m_x, -p1.m_y, p1.m_z, d);
-        insert_plane(p1.m_y, -p1.m_x, -p1.m_z, d);
-        insert_plane(-p1.m_y, p1.m_x, -p1.m_z, d);
-        insert_plane(p1.m_y, p1.m_x, p1.m_z, d);
-        insert_plane(-p1.m_y, -p1.m_x, p1.m_z, d);
-        insert_plane(p1.m_x, -p1.m_y, -p1.m_z, d);
-        insert_plane(-p1.m_x, p1.m_y, -p1.m_z, d);
+        insert_plane(n.m_x, n.m_y, n.m_z, d);
+        insert_plane(-n.m_x, -n.m_y, n.m_z, d);
+        insert_plane(n.m_y, -n.m_x, -n.m_z, d);
+        insert_plane(-n.m_y, n.m_x, -n.m_z, d);
+        insert_plane(n.m_y, n.m_x, n.m_z, d);
+        insert_plane(-n.m_y, -n.m_x, n.m_z, d);
+        insert_plane(n.m_x, -n.m_y, -n.m_z, d);
+        insert_plane(-n.m_x, n.m_y, -n.m_z, d);
       }
       else {
-        insert_plane(p1.m_x, p1.m_y, p1.m_z, d);
-        insert_plane(-p1.m_x, -p1.m_y, p1.m_z, d);
-        insert_plane(-p1.m_y, p1.m_x, p1.m_z, d);
-        insert_plane(p1.m_y, -p1.m_x, p1.m_z, d);
+        insert_plane(n.m_x, n.m_y, n.m_z, d);
+        insert_plane(-n.m_x, -n.m_y, n.m_z, d);
+        insert_plane(-n.m_y, n.m_x, n.m_z, d);
+        insert_plane(n.m_y, -n.m_x, n.m_z, d);
 
         if (m_system == CrystalSystem.tetragonal_pyramidal) {
           return;
         }
 
         if (m_system == CrystalSystem.tetragonal_trapezoedrisch) {
-          insert_plane(p1.m_y, p1.m_x, -p1.m_z, d);
-          insert_plane(-p1.m_y, -p1.m_x, -p1.m_z, d);
-          insert_plane(-p1.m_x, p1.m_y, -p1.m_z, d);
-          insert_plane(p1.m_x, -p1.m_y, -p1.m_z, d);
+          insert_plane(n.m_y, n.m_x, -n.m_z, d);
+          insert_plane(-n.m_y, -n.m_x, -n.m_z, d);
+          insert_plane(-n.m_x, n.m_y, -n.m_z, d);
+          insert_plane(n.m_x, -n.m_y, -n.m_z, d);
 
           return;
         }
 
         if (m_system == CrystalSystem.tetragonal_ditetragonal_pyramidal ||
             m_system == CrystalSystem.tetragonal_ditetragonal_dipyramidal) {
-          insert_plane(p1.m_x, -p1.m_y, p1.m_z, d);
-          insert_plane(-p1.m_x, p1.m_y, p1.m_z, d);
-          insert_plane(p1.m_y, p1.m_x, p1.m_z, d);
-          insert_plane(-p1.m_y, -p1.m_x, p1.m_z, d);
+          insert_plane(n.m_x, -n.m_y, n.m_z, d);
+          insert_plane(-n.m_x, n.m_y, n.m_z, d);
+          insert_plane(n.m_y, n.m_x, n.m_z, d);
+          insert_plane(-n.m_y, -n.m_x, n.m_z, d);
         }
         if (m_system == CrystalSystem.tetragonal_dipyramidal ||
             m_system == CrystalSystem.tetragonal_ditetragonal_dipyramidal) {
-          insert_plane(p1.m_x, p1.m_y, -p1.m_z, d);
-          insert_plane(-p1.m_x, -p1.m_y, -p1.m_z, d);
-          insert_plane(-p1.m_y, p1.m_x, -p1.m_z, d);
-          insert_plane(p1.m_y, -p1.m_x, -p1.m_z, d);
+          insert_plane(n.m_x, n.m_y, -n.m_z, d);
+          insert_plane(-n.m_x, -n.m_y, -n.m_z, d);
+          insert_plane(-n.m_y, n.m_x, -n.m_z, d);
+          insert_plane(n.m_y, -n.m_x, -n.m_z, d);
 
           if (m_system == CrystalSystem.tetragonal_ditetragonal_dipyramidal) {
-            insert_plane(p1.m_x, -p1.m_y, -p1.m_z, d);
-            insert_plane(-p1.m_x, p1.m_y, -p1.m_z, d);
-            insert_plane(p1.m_y, p1.m_x, -p1.m_z, d);
-            insert_plane(-p1.m_y, -p1.m_x, -p1.m_z, d);
+            insert_plane(n.m_x, -n.m_y, -n.m_z, d);
+            insert_plane(-n.m_x, n.m_y, -n.m_z, d);
+            insert_plane(n.m_y, n.m_x, -n.m_z, d);
+            insert_plane(-n.m_y, -n.m_x, -n.m_z, d);
           }
         }
       }
@@ -441,35 +436,31 @@ namespace Mathe3d
     // Monoklin plane insertion.
     void insert_monoklin(Vector3d n, double d)
     {
-      Vector3d p1 = new Vector3d(n.m_x, n.m_y, n.m_z);
-
       if (m_system == CrystalSystem.monoklin_monoklin_prismatisch) {
-        insert_plane(p1.m_x, p1.m_y, p1.m_z, d);
-        insert_plane(-p1.m_x, p1.m_y, -p1.m_z, d);
-        insert_plane(p1.m_x, -p1.m_y, p1.m_z, d);
-        insert_plane(-p1.m_x, -p1.m_y, -p1.m_z, d);
+        insert_plane(n.m_x, n.m_y, n.m_z, d);
+        insert_plane(-n.m_x, n.m_y, -n.m_z, d);
+        insert_plane(n.m_x, -n.m_y, n.m_z, d);
+        insert_plane(-n.m_x, -n.m_y, -n.m_z, d);
       }
       else if (m_system == CrystalSystem.monoklin_monoklin_domatisch) {
-        insert_plane(p1.m_x, p1.m_y, p1.m_z, d);
-        insert_plane(p1.m_x, -p1.m_y, p1.m_z, d);
+        insert_plane(n.m_x, n.m_y, n.m_z, d);
+        insert_plane(n.m_x, -n.m_y, n.m_z, d);
       }
       else if (m_system == CrystalSystem.monoklin_monoklin_sphenoidisch) {
-        insert_plane(p1.m_x, p1.m_y, p1.m_z, d);
-        insert_plane(-p1.m_x, p1.m_y, -p1.m_z, d);
+        insert_plane(n.m_x, n.m_y, n.m_z, d);
+        insert_plane(-n.m_x, n.m_y, -n.m_z, d);
       }
     }
 
     // Triklin plane insertion.
     void insert_triklin(Vector3d n, double d)
     {
-      Vector3d p1 = new Vector3d(n.m_x, n.m_y, n.m_z);
-
       if (m_system == CrystalSystem.triklin_triklin_pinakoidal) {
-        insert_plane(p1.m_x, p1.m_y, p1.m_z, d);
-        insert_plane(-p1.m_x, -p1.m_y, -p1.m_z, d);
+        insert_plane(n.m_x, n.m_y, n.m_z, d);
+        insert_plane(-n.m_x, -n.m_y, -n.m_z, d);
       }
       else if (m_system == CrystalSystem.triklin_triklin_pedial) {
-        insert_plane(p1.m_x, p1.m_y, p1.m_z, d);
+        insert_plane(n.m_x, n.m_y, n.m_z, d);
       }
     }
 

@@ -808,18 +808,18 @@ namespace Konvex2010App
 
             foreach (Mathe3d.Konvex.Face reference_face in m_move_faces)
             {
-                Mathe3d.Konvex.Face faces = reference_face;
+                Mathe3d.Konvex.Face face = reference_face;
                 // If no matching face exists, the reference is left unchanged, so the stored face
                 // is used as is.
-                update_face(ref faces, null);
-                if (faces != null)
+                update_face(ref face, null);
+                if (face != null)
                 {
-                    if (true == is_selected(faces))
+                    if (true == is_selected(face))
                     {
                         reference_face.m_plane = new Mathe3d.Plane(reference_face.m_plane.n(), m_bindingdata.move_faces * d);
                     }
 
-                    m_crystal.set_plane(reference_face.id(), faces.m_plane.n(), reference_face.m_plane.d());
+                    m_crystal.set_plane(reference_face.id(), face.m_plane.n(), reference_face.m_plane.d());
                 }
                 
             }
